@@ -26,6 +26,7 @@ namespace Ontrol
     public class OnControl
     {
         public HelperControl.IControl Control;
+        public string Name;
     }
     /// <summary>
     /// 控件管理器
@@ -282,13 +283,14 @@ namespace Ontrol
 
 
         /// <summary>
-        /// Returns true only for the exact, case-sensitive names explorer and Idle.
+        /// Returns true only for the exact, case-sensitive names explorer and idle, lowercased as
+        /// HelperActive passes them.
         /// </summary>
         public static bool UnFocusProcessName(string processName)
         {
             List<string> ignoreProcessName = new List<string>();
             ignoreProcessName.Add("explorer");
-            ignoreProcessName.Add("Idle");
+            ignoreProcessName.Add("idle");
             foreach (var item in ignoreProcessName)
             {
                 if (processName == item)
@@ -316,6 +318,7 @@ namespace Ontrol
                     OnControl onControl = new OnControl
                     {
                         Control = iControl,
+                        Name = item,
                     };
                     controls.Add(onControl);
                 }

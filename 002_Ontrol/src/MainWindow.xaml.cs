@@ -304,7 +304,7 @@ namespace Ontrol
                         configListBox.SelectedIndex,
                         argumentsTextBox.Text);
 
-                    ControlManager.controls[nowSelectIndex].Control.ChangeArgument();
+                    ControlManager.controls.Find(c => c.Name == ControlManager.ControlNames[nowSelectIndex])?.Control.ChangeArgument();
 
                     System.Windows.MessageBox.Show(LanguageHelper.LanguageText.Info.SaveArgumentSuccess, "Save Success");
                 }
@@ -381,7 +381,7 @@ namespace Ontrol
             {
                 try
                 {
-                    String controlFolder = System.IO.Path.Combine(ControlManager.ControlFolder, ControlManager.ControlNames[i]);
+                    String controlFolder = System.IO.Path.Combine(ControlManager.ControlFolder, ControlManager.controls[i].Name);
 
                     ControlManager.controls[i].Control.InitialControl(controlFolder);
                 }
@@ -392,6 +392,11 @@ namespace Ontrol
             }
 
             InitialControl();
+
+            if (command == "-s")
+            {
+                ShowHideApp(false);
+            }
         }
 
         private void controlsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
