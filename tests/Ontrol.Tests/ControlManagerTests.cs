@@ -23,15 +23,12 @@ namespace Ontrol.Tests
             Directory.Delete(root, true);
         }
 
-        string PluginSource(params string[] files)
+        string PluginSource(string file)
         {
             string source = Path.Combine(root, "source", "KillApp");
             Directory.CreateDirectory(Path.Combine(source, "data"));
             File.WriteAllText(Path.Combine(source, "data", "note.txt"), "kept");
-            foreach (string file in files)
-            {
-                File.Copy(file, Path.Combine(source, Path.GetFileName(file)));
-            }
+            File.Copy(file, Path.Combine(source, Path.GetFileName(file)));
             return source;
         }
 
@@ -77,16 +74,15 @@ namespace Ontrol.Tests
         [Fact]
         public void AddControlTakesOnlyAFolderWithBothLibraries()
         {
-            string onControl = typeof(ProcessKiller).Assembly.Location;
-            string iControl = typeof(IControl).Assembly.Location;
+            string source = PluginSource(typeof(ProcessKiller).Assembly.Location);
             string name;
 
-            Assert.False(ControlManager.AddControl(PluginSource(onControl), out name));
+            Assert.False(ControlManager.AddControl(source, out name));
             Assert.Equal("KillApp", name);
             Assert.False(Directory.Exists(Path.Combine(ControlManager.ControlFolder, "KillApp")));
 
-            File.Copy(iControl, Path.Combine(root, "source", "KillApp", "IControl.dll"));
-            Assert.True(ControlManager.AddControl(Path.Combine(root, "source", "KillApp"), out name));
+            File.Copy(typeof(IControl).Assembly.Location, Path.Combine(source, "IControl.dll"));
+            Assert.True(ControlManager.AddControl(source, out name));
             Assert.Equal("KillApp", name);
             Assert.True(File.Exists(Path.Combine(ControlManager.ControlFolder, "KillApp", "OnControl.dll")));
             Assert.True(File.Exists(Path.Combine(ControlManager.ControlFolder, "KillApp", "IControl.dll")));
