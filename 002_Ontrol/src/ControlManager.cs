@@ -59,8 +59,7 @@ namespace Ontrol
         /// </summary>
         public static List<string> ControlNames = new List<string>();
         /// <summary>
-        /// Names whose plugin was instantiated in LoadControls. It is never cleared, so a repeated
-        /// load adds duplicates, which ExistInApp treats the same as one entry.
+        /// Names whose plugin was instantiated by the latest LoadControls, which clears it first.
         /// </summary>
         private static List<string> ControlsExistInApp = new List<string>();
 
@@ -309,6 +308,7 @@ namespace Ontrol
             // Each loaded plugin is appended in ControlNames order; folders that fail or carry
             // unableLoad.dat are left out of both lists.
             controls = new List<OnControl>();
+            ControlsExistInApp.Clear();
             foreach (var item in ControlNames)
             {
                 HelperControl.IControl iControl = GetControl(item);
@@ -498,7 +498,7 @@ namespace Ontrol
                 // The whole file is read into memory and the image decodes from a MemoryStream, so
                 // the file handle is released when the using block ends. Returns null when the
                 // path does not exist.
-                using (BinaryReader binaryReader = new BinaryReader(System.IO.File.Open(IconPath, FileMode.Open)))
+                using (BinaryReader binaryReader = new BinaryReader(System.IO.File.Open(IconPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     FileInfo fileInfo = new FileInfo(IconPath);
                     byte[] readBytes = binaryReader.ReadBytes((int)fileInfo.Length);

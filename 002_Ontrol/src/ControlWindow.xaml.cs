@@ -60,7 +60,11 @@ namespace Ontrol
             // readable text.
             if (ProcessInfo.ProcessFilePath != "{{errorRead}}")
             {
-                iconProgram.Source = BitmapToBitmapImage(System.Drawing.Icon.ExtractAssociatedIcon(ProcessInfo.ProcessFilePath).ToBitmap());
+                using (System.Drawing.Icon icon = System.Drawing.Icon.ExtractAssociatedIcon(ProcessInfo.ProcessFilePath))
+                using (System.Drawing.Bitmap bitmap = icon.ToBitmap())
+                {
+                    iconProgram.Source = BitmapToBitmapImage(bitmap);
+                }
             }
             else
             {

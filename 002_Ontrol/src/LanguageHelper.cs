@@ -31,7 +31,9 @@ namespace Ontrol
             // Every file in the folder counts, whatever its extension. The menu shows the name
             // without extension while the setting stores it with one, e.g. English.txt shows as
             // English.
-            var LanguageFolders = System.IO.Directory.GetFiles(Path.Combine(Environment.CurrentDirectory, "Language"));
+            // A missing folder lists no files, so LoadLanguage still reaches its fallback check.
+            var languageFolder = Path.Combine(Environment.CurrentDirectory, "Language");
+            var LanguageFolders = Directory.Exists(languageFolder) ? Directory.GetFiles(languageFolder) : new string[0];
             LanguageItem.Items.Clear();
             foreach (var fileName in LanguageFolders)
             {

@@ -223,9 +223,9 @@ namespace Ontrol
                 {
                     ControlWindow controlWindow = new ControlWindow(p) { Topmost = true };
 
-                    controlWindow.ShowDialog();
                     // 強行獲取焦點
-                    controlWindow.Activate();
+                    controlWindow.Loaded += delegate (object sender, RoutedEventArgs e) { controlWindow.Activate(); };
+                    controlWindow.ShowDialog();
                 }
             }
             else
