@@ -83,8 +83,9 @@ namespace KillApp
             if (!File.Exists(filePath)) //如果 ControlConfig.xml(filePath) 文件不存在
             {
                 new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite).Close(); //创建 ControlConfig.xml(filePath) 类型 ReadWrite
-                // The same XmlDocument instance is reused. After the file is created, a second
-                // call loads the file instead, so the root is never appended twice.
+                // The same XmlDocument instance is reused, so whatever an earlier load left in it
+                // is cleared before the new root is appended.
+                xmlDocument.RemoveAll();
                 XmlNode root = xmlDocument.AppendChild(xmlDocument.CreateElement("root")); //添加根节点及下级节点
                 XmlNode configs = root.AppendChild(xmlDocument.CreateElement("configs"));
                 var config = xmlDocument.CreateElement("config");
