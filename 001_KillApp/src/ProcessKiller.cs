@@ -125,46 +125,47 @@ namespace KillApp
 
         private void LoadLauncher(List<string> LauncherArguments)
         {
-            foreach (string judge in LauncherArguments)
+            foreach (string entry in LauncherArguments)
             {
-                string n = null;
-                string m = null;
-                bool k = true;
+                string programName = null;
+                string launcherName = null;
+                bool readingProgramName = true;
 
                 // Entries not starting with '[' are skipped. First() throws on an empty entry and
                 // a null entry throws too.
-                if (judge.First() == '[') //如果 judge 中首個 為 '['
+                if (entry.First() == '[') //如果 entry 中首個 為 '['
                 {
-                    for (int i = 0; i < judge.Length; i++) //訪問 所有 judge 的 i 索引
+                    for (int i = 0; i < entry.Length; i++) //訪問 所有 entry 的 i 索引
                     {
-                        if (judge[i] != '[') //如果 judge的第 i 個索引 不是 '['
+                        if (entry[i] != '[') //如果 entry的第 i 個索引 不是 '['
                         {
-                            if (judge[i] != ']') //如果 judge的第 i 個索引 不是 ']'
+                            if (entry[i] != ']') //如果 entry的第 i 個索引 不是 ']'
                             {
-                                if (k == true)
+                                if (readingProgramName == true)
                                 {
-                                    n += judge[i].ToString(); //添加內容到 n
+                                    programName += entry[i].ToString(); //添加內容到 programName
                                 }
                                 else
                                 {
-                                    m += judge[i].ToString(); //添加內容到 m
+                                    launcherName += entry[i].ToString(); //添加內容到 launcherName
                                 } 
                             }
                             else
                             {
-                                // The first ']' switches collection from n to m and the second
-                                // ends the entry, so "[a][b]" gives n = "a", m = "b".
-                                if (k == false)
+                                // The first ']' switches collection from programName to
+                                // launcherName and the second ends the entry, so "[a][b]"
+                                // gives programName = "a", launcherName = "b".
+                                if (readingProgramName == false)
                                 {
                                     break;
                                 }
-                                k = false;
+                                readingProgramName = false;
                             }
                         }
                     }
                     // Add throws on a duplicate program name, and on a null key when the first
                     // brackets are empty.
-                    launchers.Add(n, m); //添加到 launchers
+                    launchers.Add(programName, launcherName); //添加到 launchers
                 }
 
             }
@@ -180,21 +181,21 @@ namespace KillApp
             // are loaded.
             if (Argument[index] == '{') //如果 Argument的第 index 個索引 為 '{'
             {
-                string Mothed = null;
+                string pairText = null;
                 for (int i = index; i < Arguments[0].Length; i++)
                 {
                     if (Argument[i] != '{') //如果 Argument[i] 不是 '{'
                     {
                         if (Argument[i] != '}') //如果 Argument[i] 不是 '}'
                         {
-                            Mothed += Argument[i].ToString();
+                            pairText += Argument[i].ToString();
                         }
                         else
                         {
                             // Each '}' closes one pair, so "{[a][b]}{[c][d]}" yields "[a][b]" and
                             // "[c][d]". An empty "{}" adds null.
-                            result.Add(Mothed); //添加 Mothed 序列 到 result 列表
-                            Mothed = null;
+                            result.Add(pairText); //添加 pairText 序列 到 result 列表
+                            pairText = null;
                         }
                     }
                 }
