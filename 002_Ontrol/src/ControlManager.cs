@@ -128,8 +128,7 @@ namespace Ontrol
                 //控件中不存在图片
                 if (ControlIconPath == null)
                 {
-                    BitmapImage bi = new BitmapImage(new Uri(@"Resources/助手.png", UriKind.Relative));
-                    image.Source = bi;
+                    image.Source = new BitmapImage(new Uri(@"Resources/助手.png", UriKind.Relative));
                 }
                 else
                 {
@@ -215,8 +214,7 @@ namespace Ontrol
                     //控件中不存在图片
                     if (ControlIconPath == null)
                     {
-                        BitmapImage bi = new BitmapImage(new Uri(@"Resources/助手.png", UriKind.Relative));
-                        image.Source = bi;
+                        image.Source = new BitmapImage(new Uri(@"Resources/助手.png", UriKind.Relative));
                     }
                     else
                     {
@@ -371,10 +369,10 @@ namespace Ontrol
         public static bool AddControl(string controlFolderPath, out string controlName)
         {
             string dllPath = Path.Combine(controlFolderPath, "OnControl.dll");
-            string friendlyElementPath = Path.Combine(controlFolderPath, "IControl.dll");
+            string iControlDllPath = Path.Combine(controlFolderPath, "IControl.dll");
             // A folder is accepted only if it holds both OnControl.dll and IControl.dll;
             // controlName is set to the folder's name in either case so callers can report it.
-            if (!File.Exists(dllPath) || !File.Exists(friendlyElementPath))
+            if (!File.Exists(dllPath) || !File.Exists(iControlDllPath))
             {
                 controlName = new DirectoryInfo(controlFolderPath).Name;
                 return false;
