@@ -94,8 +94,8 @@ namespace Ontrol
                     // missing index; that is caught and reported as false, while the fields
                     // already assigned keep their new text.
                     var lines = File.ReadAllLines(languagePath);
-                    int i;
-                    i = 0; LanguageUI.Menu.menu = lines[i];
+                    int i = 0;
+                    LanguageUI.Menu.menu = lines[i];
                     LanguageUI.Menu.autoStart = lines[++i];
                     LanguageUI.Menu.hideNow = lines[++i];
                     LanguageUI.ContextMenu.show = lines[++i];

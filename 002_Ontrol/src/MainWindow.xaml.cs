@@ -48,9 +48,7 @@ namespace Ontrol
 
         void SetLanguage()
         {
-            LanguageHelper.CloseFunction close = new LanguageHelper.CloseFunction(CloseFunction);
-
-            if(!LanguageHelper.LoadLanguage(LanguageItem, close))
+            if(!LanguageHelper.LoadLanguage(LanguageItem, CloseFunction))
             {
                 System.Windows.MessageBox.Show("error set the language.", "error");
                 CloseFunction();
@@ -313,7 +311,7 @@ namespace Ontrol
         #endregion
 
         #region 最下面的區塊
-        void AStart()
+        void ToggleAutoStart()
         {
             if (AutoStartItem.IsChecked == true)
             {
@@ -334,7 +332,7 @@ namespace Ontrol
 
         private void AutoStartItem_Click(object sender, RoutedEventArgs e)
         {
-            AStart();
+            ToggleAutoStart();
         }
 
         private void HideNowItem_Click(object sender, RoutedEventArgs e)
@@ -451,20 +449,20 @@ namespace Ontrol
                 int nowSelectControl = controlsListBox.SelectedIndex;
 
                 #region 設定是否讀取
-                String controlPath =
+                String unableLoadPath =
                     System.IO.Path.Combine(ControlManager.ControlFolder,
                     ControlManager.ControlNames[nowSelectControl],"unableLoad.dat");
                 // edit unableLoad
 
                 if (IsControlLoad is false)
                 {
-                    File.Delete(controlPath);
+                    File.Delete(unableLoadPath);
                     IsControlLoad = false;
                     UnableLoadBtn.Content = LanguageHelper.LanguageUI.UI.enableControl;
                 }
                 else if (IsControlLoad is true)
                 {
-                    FileStream fStream = new FileStream(controlPath, FileMode.Create);
+                    FileStream fStream = new FileStream(unableLoadPath, FileMode.Create);
                     fStream.Close();
 
                     IsControlLoad = true;
